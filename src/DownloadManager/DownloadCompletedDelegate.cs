@@ -1,0 +1,6 @@
+using Interfaces.Applications.Objects;
+
+namespace DownloadManager
+{
+    public delegate void DownloadCompletedDelegate(IStatus status);
+}

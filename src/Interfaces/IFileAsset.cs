@@ -1,0 +1,10 @@
+namespace Interfaces.Applications.Objects
+{
+    /// <summary>
+    /// A file to download, known by its source path.
+    /// </summary>
+    public interface IFileAsset
+    {
+        string FullPath { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Interfaces.Applications.Objects
+{
+    public enum eStatus
+    {
+        SUCCESS,
+        FAILURE
+    }
+}
