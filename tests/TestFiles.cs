@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -40,7 +41,7 @@ namespace PluginPayload.Tests
             byte[] arrData = new byte[nLength];
             new Random(nLength).NextBytes(arrData);
             "MSCF"u8.CopyTo(arrData);
-            BitConverter.TryWriteBytes(arrData.AsSpan(8, 4), nLength);
+            BinaryPrimitives.WriteInt32LittleEndian(arrData.AsSpan(8), nLength);
             string strPath = Path.Combine(strFolder, strName);
             File.WriteAllBytes(strPath, arrData);
             return strPath;
