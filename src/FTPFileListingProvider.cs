@@ -55,10 +55,10 @@ namespace PluginPayload
                 ftpRequest.UseBinary = true;
                 ftpRequest.Proxy = DownloadManager.Proxy.WebProxy;
                 ftpRequest.Method = WebRequestMethods.Ftp.ListDirectory;
-                WebResponse response = ftpRequest.GetResponse();
+                using WebResponse response = ftpRequest.GetResponse();
                 // Through an HTTP proxy the listing can come back as an HTML page instead of plain
                 // names, so it is parsed for links instead.
-                if (response.Headers.AllKeys.Contains("Content-Type") && response.Headers["Content-Type"].ToLower().Equals("text/html"))
+                if (response.Headers.AllKeys.Contains("Content-Type") && response.Headers["Content-Type"].ToLower().StartsWith("text/html"))
                 {
                     return ParseAsHTML(response);
                 }
