@@ -197,7 +197,7 @@ namespace PluginPayload
                     string strFilename = Path.GetFileName(filePath);
                     if (IsRelevantPayloadFilename(strFilename))
                     {
-                        int nVersion = ExtractPayloadVersionString(strFilename);
+                        int nVersion = ExtractPayloadVersion(strFilename);
                         if (nCurrentVersion < nVersion)
                         {
                             nCurrentVersion = nVersion;
@@ -225,7 +225,7 @@ namespace PluginPayload
         /// <summary>
         /// This assumes that the given txt file has been matched w/ the given prefix
         /// </summary>
-        private int ExtractPayloadVersionString(string strFilename)
+        private int ExtractPayloadVersion(string strFilename)
         {
             int nPayloadVersion = -1;
             int nPostPrefixBeginning = m_strPayloadPrefix.Length;
@@ -264,17 +264,17 @@ namespace PluginPayload
                 strLocalLatestPayload = Path.GetFileName(strLocalLatestPayload);
             }
 
-            string strRemoteLatestLPayload = GetLatestRemotePayloadFile();
-            if (!string.IsNullOrEmpty(strRemoteLatestLPayload))
+            string strRemoteLatestPayload = GetLatestRemotePayloadFile();
+            if (!string.IsNullOrEmpty(strRemoteLatestPayload))
             {
-                strRemoteLatestLPayload = Path.GetFileName(strRemoteLatestLPayload);
+                strRemoteLatestPayload = Path.GetFileName(strRemoteLatestPayload);
             }
 
             // if we have a valid payload locally
             // and [the remote payloads cannot be determined or
             // the current local payload matches the latest remote payload]
             // then the local payload is the latest version
-            if (IsValid() && (string.IsNullOrEmpty(strRemoteLatestLPayload) || strLocalLatestPayload == strRemoteLatestLPayload))
+            if (IsValid() && (string.IsNullOrEmpty(strRemoteLatestPayload) || strLocalLatestPayload == strRemoteLatestPayload))
             {
                 return true;
             }
