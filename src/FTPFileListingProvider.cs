@@ -103,7 +103,6 @@ namespace PluginPayload
         {
             StreamReader streamReader = new StreamReader(response.GetResponseStream());
 
-            StringBuilder sbFilenames = new StringBuilder();
             List<string> lstFilenames = new List<string>();
 
             string strResponseLine = streamReader.ReadLine();
